@@ -8,6 +8,15 @@ namespace HcUtility.Core
     /// </summary>
     public class ModelDBAttribute : Attribute
     {
+        /// <summary>
+        /// 与MDBType按位比较的操作类型
+        /// </summary>
+        public struct ModelDBType
+        {
+            public const ModelDBOprationType CanInsert = ModelDBOprationType.Insert;
+            public const ModelDBOprationType CanUpdata = ModelDBOprationType.Edit;
+            public const ModelDBOprationType CanDelete = ModelDBOprationType.Delete;
+        }
         private ModelDBOprationType _mdbType = ModelDBOprationType.InsertEdit;
         /// <summary>
         /// DB操作类型，Insert = 1，Edit = 2，Delete = 4，All = 7，InsertEdit = 3，EditDelete = 6

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.OracleClient;
 using HcUtility.Comm;
-using HcUtility.Validate;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace HcUtility.Core

@@ -23,6 +23,13 @@ namespace HcUtility.Logging
             Logger.Write(entry);
         }
         /// <summary>
+        /// Writes with the General category and Normal priority.
+        /// </summary>
+        public static void Write(string message)
+        {
+            Write(message, LoggingCategory.General, LoggingPriority.Normal);
+        }
+        /// <summary>
         /// This overload leaves Severity at the LogEntry default instead of taking a trace event
         /// type.
         /// </summary>
