@@ -36,8 +36,8 @@ namespace HcUtility.Core
         }
 
         /// <summary>
-        /// Same transactional flow as the base Save, except that this version never calls
-        /// AfterSaveHandler. The commit follows directly after the last record is saved.
+        /// Same transactional flow as the base Save: the before-save hook, each record, then the
+        /// after-save hook, all before the commit.
         /// </summary>
         public new DBResult Save(List<ModelObjectBase> dataList, string dbname = "")
         {
@@ -72,6 +72,12 @@ namespace HcUtility.Core
                         {
                             throw new ModelDbException(result.Message);
                         }
+                    }
+
+                    result = AfterSaveHandler(dataList, db, idbConn, idbTran, ref cmdList);
+                    if (!result.Success)
+                    {
+                        throw new ModelDbException(result.Message);
                     }
 
                     idbTran.Commit();

@@ -49,10 +49,9 @@ namespace HcUtility.Core
                             // Saving on with it would give the details no usable number.
                             if (_billVal == "" || _billVal == "*")
                             {
-                                // A ModelDbException keeps whatever Message dbRst already has,
-                                // because the catch below only overwrites the message for other
-                                // exception types.
-                                throw new ModelDbException("取得单据号出现错误!");
+                                // The catch below keeps dbRst.Message for a ModelDbException.
+                                dbRst.Message = "取得单据号出现错误!";
+                                throw new ModelDbException(dbRst.Message);
                             }
                         }
                     }

@@ -44,7 +44,6 @@ namespace HcUtility.Tests
         [Fact]
         public void SavesToNamedDatabase()
         {
-            Db.Exec("create database if not exists hcutility_named");
             Db.Table("n_rec", "named");
             DBResult result = new ModelObjectDB_Base().Save(new Rec("n_rec", "N1", null, "v", Ins), "named");
             Assert.True(result.Success, result.Message);

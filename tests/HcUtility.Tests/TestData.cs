@@ -44,6 +44,11 @@ namespace HcUtility.Tests
     /// </summary>
     public static class Db
     {
+        static Db()
+        {
+            Exec("create database if not exists hcutility_named");
+        }
+
         public static void Exec(string sql, string name = "hcutility")
         {
             Database db = DatabaseFactory.CreateDatabase(name);
