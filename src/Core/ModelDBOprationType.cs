@@ -12,11 +12,11 @@ namespace HcUtility.Core
 	[Flags]
 	public enum ModelDBOprationType
 	{
+		None=0x00,
 		/// <summary>
 		/// Single bits 1, 2 and 4 can be combined. The named pairs and All are just their sums, so
 		/// All is 7.
 		/// </summary>
-		None=0x00,
 		Insert=0x01,
 		Edit=0x01<<1,
 		Delete=0x01<<2,
