@@ -96,13 +96,13 @@ namespace HcUtility.Core
         /// </summary>
         public virtual void TimeMarkNext()
         {
-            // The time mark is stored as text. A missing or empty value converts to 0, so the
+            // The time mark is stored as text. A missing or empty value counts as 0, so the
             // first increment writes "1". Non-numeric text makes Convert.ToInt32 throw.
             string l_TimeMarkFieldName = this.GetTimeMarkFieldName();
             if (!string.IsNullOrEmpty(l_TimeMarkFieldName))
             {
                 object l_TimeMark = this.GetValue(l_TimeMarkFieldName);
-                int l_i = Convert.ToInt32(l_TimeMark);
+                int l_i = string.IsNullOrEmpty(Convert.ToString(l_TimeMark)) ? 0 : Convert.ToInt32(l_TimeMark);
                 l_i++;
                 this.SetValue(l_TimeMarkFieldName, l_i.ToString());
             }

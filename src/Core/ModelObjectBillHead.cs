@@ -40,10 +40,7 @@ namespace HcUtility.Core
             set
             {
                 List<String> l_LisTemp = new List<String>() { "0", "I", "E","D" };
-                // Contains is checked on each allowed code. Any value inside one of them passes,
-                // including "". A null value throws ArgumentNullException, not the validation
-                // message.
-                int l_ii = l_LisTemp.Where(s => s.Contains(value)).Count();
+                int l_ii = l_LisTemp.Where(s => s == value).Count();
                 if (l_ii == 0)
                 {
                     throw new Exception("ModelUIStatus的值不合法!");

@@ -29,6 +29,7 @@ namespace HcUtility.Core
             {
                 result.Success = false;
                 result.Message = "没有输入任何需要修改的数据";
+                return result;
             }
             List<ModelObjectBase> li = new List<ModelObjectBase>();
             li.Add(modData);

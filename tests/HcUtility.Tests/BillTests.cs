@@ -196,7 +196,8 @@ namespace HcUtility.Tests
             bill.SetValue("BillNo", "B1");
             Assert.False(bill.isnew());
 
-            bill.SetValue("TimeMark", "1");
+            bill.TimeMarkNext();
+            Assert.Equal("1", bill.GetValue("TimeMark"));
             bill.TimeMarkNext();
             Assert.Equal("2", bill.GetValue("TimeMark"));
             bill.SetValue("Bool", "true");
@@ -235,12 +236,15 @@ namespace HcUtility.Tests
         }
 
         [Fact]
-        public void ModelUIStatusRefusesUnknownCode()
+        public void ModelUIStatusRefusesUnknownOrEmptyCode()
         {
             var bill = new Dynamic();
             bill.ModelUIStatus = "E";
-            Exception e = Assert.Throws<Exception>(() => bill.ModelUIStatus = "X");
-            Assert.Equal("ModelUIStatus的值不合法!", e.Message);
+            foreach (string code in new[] { "X", "" })
+            {
+                Exception e = Assert.Throws<Exception>(() => bill.ModelUIStatus = code);
+                Assert.Equal("ModelUIStatus的值不合法!", e.Message);
+            }
             Assert.Equal("E", bill.ModelUIStatus);
         }
     }

@@ -90,6 +90,16 @@ namespace HcUtility.Tests
         }
 
         [Fact]
+        public void SavingNullModelFailsThroughBothClasses()
+        {
+            foreach (DBResult result in new[] { new ModelObjectDB().Save((ModelObjectBase)null), new ModelObjectDB_Base().Save((ModelObjectBase)null) })
+            {
+                Assert.False(result.Success);
+                Assert.Equal("没有输入任何需要修改的数据", result.Message);
+            }
+        }
+
+        [Fact]
         public void SuccessfulSaveIsLogged()
         {
             Db.Table("l_rec");
