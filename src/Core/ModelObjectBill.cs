@@ -296,10 +296,10 @@ namespace HcUtility.Core
 
                 //当前对象的时间戳
                 object l_ts = this.GetPropertyValue(this.GetTimeMarkFieldName());
-                // A missing row gives null, which converts to 0. So a deleted row only matches
-                // when the local time mark is also empty or 0. Both values are compared as
-                // decimal, so "5" and 5 are equal.
-                if (Convert.ToDecimal(l_cv) != Convert.ToDecimal(l_ts))
+                // A missing row gives null, which converts to 0, and an empty local time mark
+                // counts as 0. So a deleted row only matches when the local time mark is also
+                // empty or 0. Both values are compared as decimal, so "5" and 5 are equal.
+                if (Convert.ToDecimal(l_cv) != (string.IsNullOrEmpty(Convert.ToString(l_ts)) ? 0 : Convert.ToDecimal(l_ts)))
                 {
                     l_Result.Success = false;
                     l_Result.Message = "数据已被其他人修改!请刷新后重试!";
@@ -362,9 +362,10 @@ namespace HcUtility.Core
                 return l_Result;
             }
 
+            DbCommand L_Command = null;
             try
             {
-                DbCommand L_Command = db.GetStoredProcCommand(prcName);
+                L_Command = db.GetStoredProcCommand(prcName);
                 L_Command.Connection = (DbConnection)idbConn;
                 L_Command.Transaction = (DbTransaction)idbTran;
                 L_Command.Parameters.Clear();
@@ -409,6 +410,11 @@ namespace HcUtility.Core
                 {
                     l_Result.Message = ex.ToString();
                 }
+            }
+            finally
+            {
+                if (L_Command != null)
+                    L_Command.Dispose();
             }
 
             return l_Result;
@@ -804,8 +810,8 @@ namespace HcUtility.Core
                 "where sc.xtype=st.xtype and sc.id in(select id from sysobjects where xtype='U' and name=@TableName)"))
             {
                 db.AddInParameter(l_cmd, "@TableName", DbType.String, TableName);
-                // The reader is not inside a using block, so it stays open until it is collected.
-                IDataReader l_dr = db.ExecuteReader(l_cmd);
+                // Closing the reader also closes the connection it was read on.
+                using (IDataReader l_dr = db.ExecuteReader(l_cmd))
                 while (l_dr.Read())
                 {
                     string keyname = Convert.ToString(l_dr["Name"]);
@@ -832,7 +838,7 @@ namespace HcUtility.Core
             // not refresh it.
             GetTableField(db);
             Dictionary<string, string> ProcDic = Deserialize<Dictionary<string, string>>(JsonStr);
-            SetExtendValue_Save(ProcDic);
+            SetExtendValue_Save(ProcDic ?? new Dictionary<string, string>());
         }
         public void SetValue(Database db, Dictionary<string, string> Dic)
         {

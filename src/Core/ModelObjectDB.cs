@@ -272,7 +272,7 @@ namespace HcUtility.Core
                     }
                     // A failure in a nested list is raised here, so the whole list reports failure
                     // and the outer save rolls back.
-                    foreach (List<ModelObjectBase> ll in mob.BodyList)
+                    foreach (List<ModelObjectBase> ll in mob.BodyList ?? new List<List<ModelObjectBase>>())
                     {
                         result = SaveBodyList(cmdList, db, idbConn, idbTran, ll);
                         if (!result.Success)
@@ -331,13 +331,15 @@ namespace HcUtility.Core
                     // failure in any of them prevents the header delete and rolls everything back.
                     foreach (string sql in sqllist)
                     {
-                        DbCommand cmd = db.GetSqlStringCommand(sql);
-                        db.ExecuteNonQuery(cmd, idbTran);
+                        using (DbCommand cmd = db.GetSqlStringCommand(sql))
+                            db.ExecuteNonQuery(cmd, idbTran);
                     }
 
-                    DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql());
-                    SetDbParam(modeldata, db, commandhead);
-                    db.ExecuteNonQuery(commandhead, idbTran);
+                    using (DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql()))
+                    {
+                        SetDbParam(modeldata, db, commandhead);
+                        db.ExecuteNonQuery(commandhead, idbTran);
+                    }
                     idbTran.Commit();
 
                     result.Success = true;
@@ -381,13 +383,15 @@ namespace HcUtility.Core
                 {
                     foreach (string sql in sqllist)
                     {
-                        DbCommand cmd = db.GetSqlStringCommand(sql);
-                        db.ExecuteNonQuery(cmd, idbTran);
+                        using (DbCommand cmd = db.GetSqlStringCommand(sql))
+                            db.ExecuteNonQuery(cmd, idbTran);
                     }
 
-                    DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql(USERID));
-                    SetDbParam(modeldata, db, commandhead);
-                    db.ExecuteNonQuery(commandhead, idbTran);
+                    using (DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql(USERID)))
+                    {
+                        SetDbParam(modeldata, db, commandhead);
+                        db.ExecuteNonQuery(commandhead, idbTran);
+                    }
                     idbTran.Commit();
 
                     result.Success = true;

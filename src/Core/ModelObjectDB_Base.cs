@@ -270,7 +270,7 @@ namespace HcUtility.Core
                     }
                     // Nested lists are saved recursively on the same connection and transaction,
                     // so a failure at any depth fails the whole save.
-                    foreach (List<ModelObjectBase> ll in mob.BodyList)
+                    foreach (List<ModelObjectBase> ll in mob.BodyList ?? new List<List<ModelObjectBase>>())
                     {
                         result = SaveBodyList(cmdList, db, idbConn, idbTran, ll);
                         if (!result.Success)
@@ -330,13 +330,15 @@ namespace HcUtility.Core
                     // everything rolls back.
                     foreach (string sql in sqllist)
                     {
-                        DbCommand cmd = db.GetSqlStringCommand(sql);
-                        db.ExecuteNonQuery(cmd, idbTran);
+                        using (DbCommand cmd = db.GetSqlStringCommand(sql))
+                            db.ExecuteNonQuery(cmd, idbTran);
                     }
 
-                    DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql());
-                    SetDbParam(modeldata, db, commandhead);
-                    db.ExecuteNonQuery(commandhead, idbTran);
+                    using (DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql()))
+                    {
+                        SetDbParam(modeldata, db, commandhead);
+                        db.ExecuteNonQuery(commandhead, idbTran);
+                    }
                     idbTran.Commit();
 
                     result.Success = true;
@@ -380,13 +382,15 @@ namespace HcUtility.Core
                 {
                     foreach (string sql in sqllist)
                     {
-                        DbCommand cmd = db.GetSqlStringCommand(sql);
-                        db.ExecuteNonQuery(cmd, idbTran);
+                        using (DbCommand cmd = db.GetSqlStringCommand(sql))
+                            db.ExecuteNonQuery(cmd, idbTran);
                     }
 
-                    DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql(USERID));
-                    SetDbParam(modeldata, db, commandhead);
-                    db.ExecuteNonQuery(commandhead, idbTran);
+                    using (DbCommand commandhead = db.GetSqlStringCommand(modeldata.GenDeleteSql(USERID)))
+                    {
+                        SetDbParam(modeldata, db, commandhead);
+                        db.ExecuteNonQuery(commandhead, idbTran);
+                    }
                     idbTran.Commit();
 
                     result.Success = true;

@@ -56,7 +56,7 @@ namespace HcUtility.Core
                         }
                     }
                     //处理子对象的单据号，不管怎么样，都更新明细的单据号，作为统一的处理
-                    foreach (List<ModelObjectBase> lstBase in m.BodyList)
+                    foreach (List<ModelObjectBase> lstBase in m.BodyList ?? new List<List<ModelObjectBase>>())
                     {
                         // The number is read again after it may have been assigned above, so new
                         // details get the generated number and not the empty or "*" one.
@@ -177,7 +177,7 @@ namespace HcUtility.Core
                 _mBill.SetPropertyValue(_mBill.GetBillNoFieldName(), billNo);
             }
             //递归下去
-            foreach (List<ModelObjectBase> lst in modeldata.BodyList)
+            foreach (List<ModelObjectBase> lst in modeldata.BodyList ?? new List<List<ModelObjectBase>>())
             {
                 dbRst = this.SaveBodyListBillNo(lst, billNo);
                 if (!dbRst.Success)

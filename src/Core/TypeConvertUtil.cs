@@ -18,8 +18,8 @@ namespace HcUtility.Core
         /// <returns></returns>
         public static DbType ConverTypeToDbType(System.Type type)
         {
-            // Types that are not listed, including decimal? and numeric types, fall back to
-            // String. DateTime and DateTime? both map to DateTime, but decimal? does not reach
+            // Types that are not listed, including the other numeric types, fall back to
+            // String. DateTime and DateTime? both map to DateTime, decimal and decimal? to
             // Decimal.
             if (type == typeof(string))
             {
@@ -33,7 +33,7 @@ namespace HcUtility.Core
             {
                 return DbType.DateTime;
             }
-            else if (type == typeof(decimal))
+            else if (type == typeof(decimal) || type == typeof(decimal?))
             {
                 return DbType.Decimal;
             }

@@ -86,6 +86,7 @@ namespace HcUtility.Tests
         {
             Tables("bn");
             Head bill = NewBill("bn");
+            bill.BodyList[0][1].BodyList = null;
             DBResult result = new ModelObjectDBBill().Save(bill);
             Assert.True(result.Success, result.Message);
             Assert.NotEqual("*", bill.BillNo);
@@ -94,6 +95,7 @@ namespace HcUtility.Tests
             Assert.Equal(bill.BillNo, Db.Scalar("select BillNo from bn_sub where LineNo='1.1'"));
 
             Head second = NewBill("bn");
+            second.BodyList = null;
             Assert.True(new ModelObjectDBBill().Save(second).Success);
             Assert.NotEqual(bill.BillNo, second.BillNo);
         }
@@ -137,6 +139,14 @@ namespace HcUtility.Tests
             Assert.False(result.Success);
             Assert.Equal("数据已被其他人修改!请刷新后重试!", result.Message);
             Assert.Equal("b", Db.Scalar("select Name from tm_head"));
+
+            // A bill with no time mark of its own matches a row whose mark is still 0.
+            Db.Exec("drop table if exists te_head; create table te_head (ID varchar(20) primary key, Name varchar(50), TimeMark int default 0); insert into te_head (ID) values ('E1')");
+            var unmarked = new Dynamic { TableName = "te_head", DbOperationType = DbOperationType.DbotUpd };
+            unmarked.SetValue(DatabaseFactory.CreateDatabase(), "{\"ID\":\"E1\",\"Name\":\"e\",\"TimeMark\":\"\"}");
+            result = new ModelObjectDBBill().Save(unmarked);
+            Assert.True(result.Success, result.Message);
+            Assert.Equal("e", Db.Scalar("select Name from te_head"));
         }
 
         [Fact]
@@ -144,7 +154,11 @@ namespace HcUtility.Tests
         {
             Db.Exec("drop table if exists js_head; create table js_head (BillNo varchar(20) primary key, Name varchar(50), TimeMark timestamp)");
             var bill = new Dynamic { TableName = "js_head", DbOperationType = DbOperationType.DbotIns };
-            bill.SetValue(DatabaseFactory.CreateDatabase(), "{\"BillNo\":\"J1\",\"Name\":\"n\",\"TimeMark\":\"5\"}");
+            // The "single" database has one pooled connection, so reading the columns twice
+            // needs the first read to give it back.
+            Database single = DatabaseFactory.CreateDatabase("single");
+            bill.GetTableField(single);
+            bill.SetValue(single, "{\"BillNo\":\"J1\",\"Name\":\"n\",\"TimeMark\":\"5\"}");
 
             Assert.Equal("Insert Into js_head ([BillNo],[Name] )  Values (@BillNo,@Name ) ", bill.GenInsertSql());
             DBResult result = new ModelObjectDBBill().Save(bill);

@@ -45,9 +45,11 @@ namespace HcUtility.Tests
         public void SavesToNamedDatabase()
         {
             Db.Table("n_rec", "named");
-            DBResult result = new ModelObjectDB_Base().Save(new Rec("n_rec", "N1", null, "v", Ins), "named");
+            var detail = new Rec("n_rec", "N2", null, "w", Ins) { BodyList = null };
+            DBResult result = new ModelObjectDB_Base().Save(new Rec("n_rec", "N1", null, "v", Ins).With(detail), "named");
             Assert.True(result.Success, result.Message);
             Assert.Equal("v", Db.Scalar("select Val from hcutility_named.n_rec where Id='N1'"));
+            Assert.Equal("w", Db.Scalar("select Val from hcutility_named.n_rec where Id='N2'"));
         }
 
         [Fact]
