@@ -52,7 +52,7 @@ namespace HcUtility.Core
             }
         }
         /// <summary>
-        /// UpdFieldName reads and writes _upFielddName, and UpdParamName reads and writes
+        /// UpdFieldName reads and writes _updFieldName, and UpdParamName reads and writes
         /// _updParamName, so the two fields are not paired by their declaration order.
         /// </summary>
         private string _updParamName = string.Empty;
@@ -64,15 +64,15 @@ namespace HcUtility.Core
         {
             get
             {
-                return _upFielddName;
+                return _updFieldName;
             }
             set
             {
-                _upFielddName = value;
+                _updFieldName = value;
             }
         }
 
-        private string _upFielddName = string.Empty;
+        private string _updFieldName = string.Empty;
 
         public string UpdParamName
         {
@@ -147,7 +147,7 @@ namespace HcUtility.Core
         /// </summary>
         private bool need(ModelDBOprationType mot)
         {
-            if ((int)mot == ((int)mot & (int)MDBType))
+            if (mot == (mot & MDBType))
             {
                 return true;
             }

@@ -185,7 +185,6 @@ namespace HcUtility.Core
             ma.MDBType = ModelDBOprationType.None;
             ExtendData ed = new ExtendData(Name, Value, ma);
             this.ExtendDataList.Add(ed);
-            return;
         }
         private void AddExtendDate(String Name, String Value,
             bool IsPrimary, ModelDBOprationType mot)
@@ -210,18 +209,17 @@ namespace HcUtility.Core
             StringBuilder strFieldNameList = new StringBuilder();
             StringBuilder strValueList = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
-            string strFieldName = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (1 == ((int)mda.MDBType & 1))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needInsert())
                         {
                             if (strFieldNameList.Length != 0)
                             {
@@ -275,19 +273,17 @@ namespace HcUtility.Core
             StringBuilder strEditFieldName = new StringBuilder();
             StringBuilder strPrimaryName = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
-            string strFieldName = string.Empty;
-            string strPrimary = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (2 == ((int)mda.MDBType & 2))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needEdit())
                         {
                             fieldName = (mda.UpdFieldName == string.Empty ? p.Name : mda.UpdFieldName);
                             paramName = (mda.UpdParamName == string.Empty ? p.Name : mda.UpdParamName);
@@ -352,10 +348,8 @@ namespace HcUtility.Core
         }
         public override string GenDeleteSql()
         {
-            StringBuilder strWhereResult = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
             StringBuilder strWhere = new StringBuilder();
-            string strFielName = string.Empty;
 
 
 
@@ -364,11 +358,11 @@ namespace HcUtility.Core
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
                         if (mda.needDelete())
                         {
                             fieldName = (mda.DelFieldName == string.Empty ? p.Name : mda.DelFieldName);
@@ -418,21 +412,19 @@ namespace HcUtility.Core
         /// </summary>
         public override string GenDeleteSql(String USERID)
         {
-            StringBuilder strWhereResult = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
             StringBuilder strWhere = new StringBuilder();
-            string strFielName = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (4 == ((int)mda.MDBType & 4))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needDelete())
                         {
                             fieldName = (mda.DelFieldName == string.Empty ? p.Name : mda.DelFieldName);
                             paramName = (mda.DelParamName == string.Empty ? p.Name : mda.DelParamName);
@@ -482,28 +474,24 @@ namespace HcUtility.Core
         {
             PropertyDescriptorCollection properties1 = TypeDescriptor.GetProperties(this);
             PropertyDescriptorCollection properties2 = TypeDescriptor.GetProperties(tar);
-            string strFieldName = string.Empty;
             string fieldName1 = string.Empty;
-            string paramName = string.Empty;
             string fieldName2 = string.Empty;
-            bool result = false;
             foreach (System.ComponentModel.PropertyDescriptor p1 in properties1)
             {
-                result = false;
                 foreach (System.ComponentModel.PropertyDescriptor p2 in properties2)
                 {
-                    foreach (Attribute ass in p1.Attributes)
+                    foreach (Attribute att in p1.Attributes)
                     {
-                        if (ass is HcUtility.Core.ModelDBAttribute)
+                        if (att is HcUtility.Core.ModelDBAttribute)
                         {
 
 
-                            foreach (Attribute ass2 in p2.Attributes)
+                            foreach (Attribute att2 in p2.Attributes)
                             {
-                                if (ass2 is HcUtility.Core.ModelDBAttribute)
+                                if (att2 is HcUtility.Core.ModelDBAttribute)
                                 {
-                                    ModelDBAttribute mda1 = (ModelDBAttribute)ass;
-                                    ModelDBAttribute mda2 = (ModelDBAttribute)ass2;
+                                    ModelDBAttribute mda1 = (ModelDBAttribute)att;
+                                    ModelDBAttribute mda2 = (ModelDBAttribute)att2;
                                     fieldName1 = (mda1.InsFieldName == string.Empty ? p1.Name : mda1.InsFieldName);
                                     fieldName2 = (mda2.InsFieldName == string.Empty ? p2.Name : mda2.InsFieldName);
                                     // Only pairs where both sides carry ModelDBAttribute are
@@ -512,7 +500,6 @@ namespace HcUtility.Core
                                     {
                                         p2.SetValue(tar, p1.GetValue(this));
                                     }
-                                    result = true;
                                 }
                             }
 

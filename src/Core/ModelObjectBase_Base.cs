@@ -42,19 +42,18 @@ namespace HcUtility.Core
             StringBuilder strFieldNameList = new StringBuilder();
             StringBuilder strValueList = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
-            string strFieldName = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
                         // Bit 1 is Insert; InsertEdit (3) and All (7) pass this test.
-                        if (1 == ((int)mda.MDBType & 1))
+                        if (mda.needInsert())
                         {
                             // Commas are written before every item except the first, so both lists
                             // stay the same length.
@@ -101,19 +100,17 @@ namespace HcUtility.Core
             StringBuilder strEditFieldName = new StringBuilder();
             StringBuilder strPrimaryName = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
-            string strFieldName = string.Empty;
-            string strPrimary = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (2 == ((int)mda.MDBType & 2))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needEdit())
                         {
                             fieldName = (mda.UpdFieldName == string.Empty ? p.Name : mda.UpdFieldName);
                             paramName = (mda.UpdParamName == string.Empty ? p.Name : mda.UpdParamName);
@@ -158,7 +155,6 @@ namespace HcUtility.Core
         {
             StringBuilder strWhere = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
-            string strFielName = string.Empty;
 
 
 
@@ -167,12 +163,12 @@ namespace HcUtility.Core
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (4 == ((int)mda.MDBType & 4))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needDelete())
                         {
                             fieldName = (mda.DelFieldName == string.Empty ? p.Name : mda.DelFieldName);
                             paramName = (mda.DelParamName == string.Empty ? p.Name : mda.DelParamName);
@@ -208,21 +204,19 @@ namespace HcUtility.Core
         /// </summary>
         public virtual string GenDeleteSql(String USERID)
         {
-            StringBuilder strWhereResult = new StringBuilder();
             StringBuilder strResult = new StringBuilder();
             StringBuilder strWhere = new StringBuilder();
-            string strFielName = string.Empty;
             string fieldName = string.Empty;
             string paramName = string.Empty;
 
             foreach (System.ComponentModel.PropertyDescriptor p in System.ComponentModel.TypeDescriptor.GetProperties(this))
             {
-                foreach (Attribute ass in p.Attributes)
+                foreach (Attribute att in p.Attributes)
                 {
-                    if (ass is HcUtility.Core.ModelDBAttribute)
+                    if (att is HcUtility.Core.ModelDBAttribute)
                     {
-                        ModelDBAttribute mda = (ModelDBAttribute)ass;
-                        if (4 == ((int)mda.MDBType & 4))
+                        ModelDBAttribute mda = (ModelDBAttribute)att;
+                        if (mda.needDelete())
                         {
                             fieldName = (mda.DelFieldName == string.Empty ? p.Name : mda.DelFieldName);
                             paramName = (mda.DelParamName == string.Empty ? p.Name : mda.DelParamName);
