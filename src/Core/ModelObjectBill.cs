@@ -257,13 +257,10 @@ namespace HcUtility.Core
                             //需要更新的字段
                             if (Comm.DBOperateWord.DBOW_Update == (l_mdbAtt.MDBType & Comm.DBOperateWord.DBOW_Update))
                             {
-                                l_FieldName = l_mdbAtt.UpdFieldName == string.Empty ? l_Prop.Name : l_mdbAtt.UpdFieldName;
                                 l_ParamName = l_mdbAtt.UpdParamName == string.Empty ? l_Prop.Name : l_mdbAtt.UpdParamName;
                                 if (l_mdbAtt.IsPrimary)
                                 {
-                                    l_ParamName = l_mdbAtt.UpdParamName == string.Empty ? l_Prop.Name : l_mdbAtt.UpdParamName;
                                     DbType l_DbType = TypeConvertUtil.ConverTypeToDbType(l_Prop.PropertyType);
-                                    object l_value = l_Prop.GetValue(this);//这个类型可能是null
                                     db.AddInParameter(l_cmd, "@" + l_ParamName, l_DbType, l_Prop.GetValue(this));
                                 }
                             }
@@ -380,10 +377,9 @@ namespace HcUtility.Core
                 // strings.
                 if (this is ModelObjectBillHead)
                 {
-                    ModelObjectBillHead l_intf = (ModelObjectBillHead)this;
-                    decimal l_UserID = l_intf.LoginUserID;
-                    l_UserCode = l_intf.LoginUserCode;
-                    l_UserName = l_intf.LoginUserName;
+                    ModelObjectBillHead l_Head = (ModelObjectBillHead)this;
+                    l_UserCode = l_Head.LoginUserCode;
+                    l_UserName = l_Head.LoginUserName;
                 }
                 db.AddInParameter(L_Command, "ps_UserCode", DbType.String, l_UserCode);
                 db.AddInParameter(L_Command, "ps_UserName", DbType.String, l_UserName);
@@ -609,7 +605,7 @@ namespace HcUtility.Core
                 {
                     // Every reader column, including DBNull, which becomes "", is routed through
                     // SetPropertyValue by column name.
-                    this.SetPropertyValue(reader.GetName(i), Convert.ToString(reader.GetValue(i)));
+                    this.SetPropertyValue(name, value);
                 }
                 catch (NullReferenceException ex)
                 {
@@ -717,12 +713,11 @@ namespace HcUtility.Core
             // Values are matched to columns by position. A table with no columns gives null here,
             // and the loop then throws.
             string[] l_AryColumns = GetColumnsByDataTable(table);
-            int l_TableCls = table.Rows.Count;
             int l_i = 0;
-            foreach (var l_Cls in l_AryColumns)
+            foreach (var l_ColumnName in l_AryColumns)
             {
-                String l_modelObjectBase = row[l_i].ToString();
-                this.SetValue(l_Cls, l_modelObjectBase);
+                String l_Value = row[l_i].ToString();
+                this.SetValue(l_ColumnName, l_Value);
                 l_i++;
             }
             return true;

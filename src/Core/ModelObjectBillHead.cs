@@ -39,9 +39,9 @@ namespace HcUtility.Core
         {
             set
             {
-                List<String> l_LisTemp = new List<String>() { "0", "I", "E","D" };
-                int l_ii = l_LisTemp.Where(s => s == value).Count();
-                if (l_ii == 0)
+                List<String> l_AllowedStatus = new List<String>() { "0", "I", "E","D" };
+                int l_MatchCount = l_AllowedStatus.Where(s => s == value).Count();
+                if (l_MatchCount == 0)
                 {
                     throw new Exception("ModelUIStatus的值不合法!");
 
