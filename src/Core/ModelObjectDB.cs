@@ -101,7 +101,7 @@ namespace HcUtility.Core
                     // exceptions replace it with their full text.
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -136,16 +136,14 @@ namespace HcUtility.Core
                 {
                     throw new ModelDbException(result.Message);
                 }
+                if (modeldata.BodyList != null)
                 {
-                    if (modeldata.BodyList != null)
+                    foreach (List<ModelObjectBase> moblist in modeldata.BodyList)
                     {
-                        foreach (List<ModelObjectBase> moblist in modeldata.BodyList)
+                        result = SaveBodyList(cmdList, db, idbConn, idbTran, moblist);
+                        if (!result.Success)
                         {
-                            result = SaveBodyList(cmdList, db, idbConn, idbTran, moblist);
-                            if (!result.Success)
-                            {
-                                throw new ModelDbException(result.Message);
-                            }
+                            throw new ModelDbException(result.Message);
                         }
                     }
                 }
@@ -352,7 +350,7 @@ namespace HcUtility.Core
                     result.Success = false;
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -404,7 +402,7 @@ namespace HcUtility.Core
                     result.Success = false;
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -429,9 +427,7 @@ namespace HcUtility.Core
             DbType dbtype;
             foreach (PropertyDescriptor pd in pdc)
             {
-                Attribute[] attrs = new Attribute[pd.Attributes.Count];
-                pd.Attributes.CopyTo(attrs, 0);
-                foreach (Attribute att in attrs)
+                foreach (Attribute att in pd.Attributes)
                 {
                     if (att is ModelDBAttribute)
                     {

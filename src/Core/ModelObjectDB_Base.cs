@@ -95,9 +95,9 @@ namespace HcUtility.Core
                     // Failures already reported by a step keep their shorter message.
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    // Failures are written to the "General" category at level 2, while successes
-                    // use the default Write overload.
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    // Failures are written to the "General" category at Normal priority, while
+                    // successes use the default Write overload.
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -132,16 +132,14 @@ namespace HcUtility.Core
                 {
                     throw new ModelDbException(result.Message);
                 }
+                if (modeldata.BodyList != null)
                 {
-                    if (modeldata.BodyList != null)
+                    foreach (List<ModelObjectBase> moblist in modeldata.BodyList)
                     {
-                        foreach (List<ModelObjectBase> moblist in modeldata.BodyList)
+                        result = SaveBodyList(cmdList, db, idbConn, idbTran, moblist);
+                        if (!result.Success)
                         {
-                            result = SaveBodyList(cmdList, db, idbConn, idbTran, moblist);
-                            if (!result.Success)
-                            {
-                                throw new ModelDbException(result.Message);
-                            }
+                            throw new ModelDbException(result.Message);
                         }
                     }
                 }
@@ -351,7 +349,7 @@ namespace HcUtility.Core
                     result.Success = false;
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -403,7 +401,7 @@ namespace HcUtility.Core
                     result.Success = false;
                     if (!(e is ModelDbException))
                         result.Message = e.ToString();
-                    Logging.LoggingUtil.Write(e.ToString(), "General", 2);
+                    Logging.LoggingUtil.Write(e.ToString(), Logging.LoggingCategory.General, Logging.LoggingPriority.Normal);
                 }
                 finally
                 {
@@ -430,9 +428,7 @@ namespace HcUtility.Core
             DbType dbtype;
             foreach (PropertyDescriptor pd in pdc)
             {
-                Attribute[] attrs = new Attribute[pd.Attributes.Count];
-                pd.Attributes.CopyTo(attrs, 0);
-                foreach (Attribute att in attrs)
+                foreach (Attribute att in pd.Attributes)
                 {
                     if (att is ModelDBAttribute)
                     {
